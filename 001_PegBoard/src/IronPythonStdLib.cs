@@ -10,8 +10,8 @@ namespace PegBoard
     /// row, so a quoted field spanning lines is not rejoined. The writer quotes only fields that
     /// contain the delimiter, the quote character or a line break, whatever quoting value is given.
     /// For example, say "hi" is written as "say ""hi""". DictReader fills missing trailing fields
-    /// with None, so header "a,b" with row "1" gives {'a': '1', 'b': None}. The classes use Python
-    /// 2 style next() for iteration.
+    /// with None, so header "a,b" with row "1" gives {'a': '1', 'b': None}. The readers iterate
+    /// through __next__, with next() kept as the same method.
     /// </summary>
     public static class IronPythonStdLib
     {
@@ -79,6 +79,8 @@ class reader:
         row.append(field)
 
         return row
+
+    __next__ = next
 
 class writer:
     '''CSV writer object that writes rows to the given file'''
@@ -148,6 +150,8 @@ class DictReader:
                 d[key] = None
 
         return d
+
+    __next__ = next
 
 class DictWriter:
     '''CSV DictWriter that writes dictionaries as CSV rows'''

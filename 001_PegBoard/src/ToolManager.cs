@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 using IronPython.Hosting;
 using Microsoft.Scripting.Hosting;
 using Newtonsoft.Json;
@@ -499,6 +498,7 @@ def call_backend_service(service_type, params):
         clr.AddReference('System')
         clr.AddReference('System.Net.Http')
         clr.AddReference('Newtonsoft.Json')
+        import System
         from System import TimeSpan, Environment, PlatformID
         from System.Net.Http import HttpClient, StringContent
         from System.Text import Encoding

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Input;
-using Rhino.Geometry;
 using Rhino.PlugIns;
 using Rhino.UI;
 

@@ -8,9 +8,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Reflection;
-using System.Runtime.Loader;
 using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -25,21 +23,7 @@ var manifest = Path.GetFullPath(args[0]);
 var addIn = XDocument.Load(manifest).Root.Elements("AddIn").First(e => (string)e.Attribute("Type") == "Application");
 var assemblyPath = Path.Combine(Path.GetDirectoryName(manifest), (string)addIn.Element("Assembly"));
 var className = (string)addIn.Element("FullClassName");
-
-// The add-in's own dependencies are found beside its assembly.
-var resolver = new AssemblyDependencyResolver(assemblyPath);
-AssemblyLoadContext.Default.Resolving += (context, name) =>
-{
-    var path = resolver.ResolveAssemblyToPath(name);
-    return path == null ? null : context.LoadFromAssemblyPath(path);
-};
-AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) =>
-{
-    var path = resolver.ResolveUnmanagedDllToPath(name);
-    return path == null ? IntPtr.Zero : NativeLibrary.Load(path);
-};
-
-var assembly = AssemblyLoadContext.Default.LoadFromAssemblyPath(assemblyPath);
+var assembly = PlugInLoader.Load(assemblyPath);
 var application = (IExternalApplication)Activator.CreateInstance(assembly.GetType(className, true));
 var controlledApplication = new UIControlledApplication();
 

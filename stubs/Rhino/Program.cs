@@ -4,8 +4,6 @@
 // document until the input ends.
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Runtime.Loader;
 using Rhino;
 using Rhino.Commands;
 using Rhino.PlugIns;
@@ -17,20 +15,7 @@ if (args.Length != 1)
 }
 
 var assemblyPath = System.IO.Path.GetFullPath(args[0]);
-// The plug-in's own dependencies are found beside its assembly.
-var resolver = new AssemblyDependencyResolver(assemblyPath);
-AssemblyLoadContext.Default.Resolving += (context, name) =>
-{
-    var path = resolver.ResolveAssemblyToPath(name);
-    return path == null ? null : context.LoadFromAssemblyPath(path);
-};
-AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) =>
-{
-    var path = resolver.ResolveUnmanagedDllToPath(name);
-    return path == null ? IntPtr.Zero : NativeLibrary.Load(path);
-};
-
-var types = AssemblyLoadContext.Default.LoadFromAssemblyPath(assemblyPath).GetTypes()
+var types = PlugInLoader.Load(assemblyPath).GetTypes()
     .Where(type => !type.IsAbstract)
     .ToList();
 var plugIn = (PlugIn)Activator.CreateInstance(types.Single(type => type.IsSubclassOf(typeof(PlugIn))));

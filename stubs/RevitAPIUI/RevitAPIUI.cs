@@ -149,7 +149,7 @@ namespace Autodesk.Revit.UI
 
         public RibbonPanel CreateRibbonPanel(string panelName)
         {
-            var panel = new RibbonPanel(panelName);
+            var panel = new RibbonPanel();
             ribbonPanels.Add(panel);
             return panel;
         }
@@ -172,13 +172,6 @@ namespace Autodesk.Revit.UI
     public class RibbonPanel
     {
         private readonly List<RibbonItem> items = new List<RibbonItem>();
-
-        public RibbonPanel(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {

@@ -454,7 +454,7 @@ namespace PegBoard
                 scope.SetVariable("app", uiApp.Application);
 
                 // Import common Revit API namespaces and set up environment
-                engine.Execute(@"
+                engine.CreateScriptSourceFromString(@"
 import clr
 clr.AddReference('RevitAPI')
 clr.AddReference('RevitAPIUI')
@@ -581,7 +581,7 @@ def call_backend_service(service_type, params):
 
     # Return parsed JObject
     return JObject.Parse(response_text)
-", scope);
+", Microsoft.Scripting.SourceCodeKind.Statements).Execute(scope);
                 
                 // The transaction opens only after the preamble has run, so just the tool script's
                 // own model changes fall inside the single undoable step named after the tool.
@@ -592,7 +592,7 @@ def call_backend_service(service_type, params):
                 }
                 
                 // Execute the tool
-                engine.Execute(script, scope);
+                engine.CreateScriptSourceFromString(script, Microsoft.Scripting.SourceCodeKind.Statements).Execute(scope);
                 
                 // Commit and RollBack are valid only on a started transaction, hence the status
                 // check.

@@ -11,12 +11,11 @@ namespace PegBoard.Revit.Tests
         public void ToolRunsInTheOpenDocumentAndItsTransactionIsCommitted()
         {
             using var workspace = new RevitWorkspace();
-            var output = workspace.HomeFile("out.txt");
-            workspace.AddTool("writer", $"from System.IO import File\nFile.WriteAllText(r'{output}', doc.PathName)\n", name: "Writer");
+            workspace.AddTool("writer", "from System.IO import File\nif __name__ == '__main__':\n    File.WriteAllText(doc.PathName + '.txt', __file__)\n", name: "Writer");
 
             var printed = workspace.RunTool("writer");
 
-            Assert.Equal(workspace.HomeFile("model.rvt"), File.ReadAllText(output));
+            Assert.Equal(Path.Combine(workspace.ToolDir("writer"), "tool.py"), File.ReadAllText(workspace.HomeFile("model.rvt.txt")));
             Assert.Contains("Transaction 'PegBoard: Writer' committed", printed);
         }
 

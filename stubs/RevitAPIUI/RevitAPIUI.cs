@@ -12,8 +12,7 @@ namespace Autodesk.Revit.UI
     public enum Result
     {
         Succeeded,
-        Failed,
-        Cancelled
+        Failed
     }
 
     public interface IExternalApplication
@@ -249,12 +248,7 @@ namespace Autodesk.Revit.UI
 
     public enum DockPosition
     {
-        Floating,
-        Left,
-        Right,
-        Top,
-        Bottom,
-        Tabbed
+        Right
     }
 
     public class DockablePaneState
@@ -303,7 +297,6 @@ namespace Autodesk.Revit.UI
     {
         None = 0,
         Ok = 1,
-        Cancel = 2,
         Close = 8
     }
 

@@ -34,9 +34,7 @@ namespace Rhino.PlugIns
 {
     public enum LoadReturnCode
     {
-        Success,
-        ErrorShowDialog,
-        ErrorNoDialog
+        Success
     }
 
     public abstract class PlugIn
@@ -59,14 +57,12 @@ namespace Rhino.Commands
     {
         Success,
         Cancel,
-        Nothing,
         Failure
     }
 
     public enum RunMode
     {
-        Interactive,
-        Scripted
+        Interactive
     }
 
     public abstract class Command
@@ -86,7 +82,6 @@ namespace Rhino.Input
 {
     public enum GetResult
     {
-        NoResult,
         Cancel,
         Option
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -45,6 +46,29 @@ namespace PegBoard.Tests
             {
                 File.WriteAllText(Path.Combine(ToolDir(id), "tool.py"), script);
             }
+        }
+
+        /// <summary>
+        /// Starts a stand-in host from the test's folder with the arguments, types the lines,
+        /// ends its input and returns what it printed.
+        /// </summary>
+        public static string RunHost(string arguments, params string[] lines)
+        {
+            var start = new ProcessStartInfo("dotnet", arguments)
+            {
+                WorkingDirectory = AppContext.BaseDirectory,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using var host = Process.Start(start);
+            foreach (var line in lines)
+            {
+                host.StandardInput.WriteLine(line);
+            }
+            host.StandardInput.Close();
+            var printed = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return printed;
         }
 
         public void Dispose()

@@ -1,5 +1,4 @@
-using System;
-using System.Diagnostics;
+using PegBoard.Tests;
 using Xunit;
 
 namespace PegBoard.Revit.Tests
@@ -9,16 +8,7 @@ namespace PegBoard.Revit.Tests
         [Fact]
         public void HostStartsTheApplicationThatTheManifestNames()
         {
-            var start = new ProcessStartInfo("dotnet", "Revit.dll PegBoard.addin")
-            {
-                WorkingDirectory = AppContext.BaseDirectory,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            };
-            using var host = Process.Start(start);
-            host.StandardInput.WriteLine("quit");
-            var printed = host.StandardOutput.ReadToEnd();
-            host.WaitForExit();
+            var printed = Workspace.RunHost("Revit.dll PegBoard.addin", "quit");
 
             Assert.Contains("[Revit] Starting PegBoard.PegBoardApplication from PegBoard.Revit.dll", printed);
             // On Linux OnStartup stops at WPF, which only Windows has.

@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using PegBoard.Tests;
 
 namespace PegBoard.Rhino.Tests
@@ -19,21 +17,7 @@ namespace PegBoard.Rhino.Tests
         /// </summary>
         public string Type(params string[] lines)
         {
-            var start = new ProcessStartInfo("dotnet", "Rhino.dll PegBoard.Rhino.dll")
-            {
-                WorkingDirectory = AppContext.BaseDirectory,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            };
-            using var host = Process.Start(start);
-            foreach (var line in lines)
-            {
-                host.StandardInput.WriteLine(line);
-            }
-            host.StandardInput.Close();
-            var printed = host.StandardOutput.ReadToEnd();
-            host.WaitForExit();
-            return printed;
+            return RunHost("Rhino.dll PegBoard.Rhino.dll", lines);
         }
     }
 }

@@ -133,13 +133,20 @@ namespace PegBoard
             getOption.SetCommandPrompt("Select a tool to execute");
 
             var optionList = new System.Collections.Generic.List<string>();
+            // The tools that got an option, in the options' order.
+            var optionTools = new System.Collections.Generic.List<Tool>();
             foreach (var tool in tools)
             {
                 // Option names cannot hold spaces, so "My Tool" becomes "My_Tool". Two names that
                 // differ only by space versus underscore give the same option text.
                 string optionName = tool.Name.Replace(" ", "_"); // Avoid spaces in option names
                 optionList.Add(optionName);
-                getOption.AddOption(optionName);
+                // A name that is no valid option (a hyphen, bracket or leading digit) is not added
+                // and gives 0, so its tool is not offered.
+                if (getOption.AddOption(optionName) > 0)
+                {
+                    optionTools.Add(tool);
+                }
             }
 
             var result = getOption.Get();
@@ -148,14 +155,13 @@ namespace PegBoard
                 return Result.Cancel;
             }
 
-            // Option indexes start at 1 in the order added, so the first tool gives index 1, which
-            // maps to position 0. This relies on the options being added in the same order as the
-            // tools list.
+            // Option indexes start at 1 in the order added, so the first option gives index 1,
+            // which maps to position 0 of the tools that got an option.
             int selectedIndex = getOption.Option().Index - 1; // Options are 1-based
             // An index outside the list falls through to Cancel instead of throwing.
-            if (selectedIndex >= 0 && selectedIndex < tools.Count)
+            if (selectedIndex >= 0 && selectedIndex < optionTools.Count)
             {
-                var selectedTool = tools[selectedIndex];
+                var selectedTool = optionTools[selectedIndex];
                 RhinoApp.WriteLine($"Executing: {selectedTool.Name}");
 
                 if (ToolManager.ExecuteTool(selectedTool.Id))

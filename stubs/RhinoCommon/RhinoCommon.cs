@@ -114,8 +114,16 @@ namespace Rhino.Input.Custom
             this.prompt = prompt;
         }
 
+        /// <summary>
+        /// An option name starts with a letter and holds only letters, digits and underscores;
+        /// any other name is not added, and 0 is returned in place of its index.
+        /// </summary>
         public int AddOption(string englishName)
         {
+            if (!System.Text.RegularExpressions.Regex.IsMatch(englishName, "^[A-Za-z][A-Za-z0-9_]*$"))
+            {
+                return 0;
+            }
             options.Add(englishName);
             return options.Count;
         }

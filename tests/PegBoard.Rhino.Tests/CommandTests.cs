@@ -64,6 +64,23 @@ if __name__ == '__main__':
         }
 
         [Fact]
+        public void ExecuteRunsTheChosenToolWhenAnEarlierNameIsNoOption()
+        {
+            using var workspace = new RhinoWorkspace();
+            workspace.AddTool("x", "pass\n");
+            workspace.AddTool("y", "pass\n");
+            // The host lists tool folders in the file system's order; the first listed gets a name
+            // that the command line rejects as an option.
+            var listed = Directory.GetDirectories(Path.GetDirectoryName(workspace.ToolDir("x")));
+            workspace.AddTool(Path.GetFileName(listed[0]), "pass\n", name: "2D-Grid");
+            workspace.AddTool(Path.GetFileName(listed[1]), "pass\n", name: "Second");
+
+            var printed = workspace.Type("PegBoardExecute", "Second");
+
+            Assert.Contains("Select a tool to execute ( Second ):\nExecuting: Second\n", printed);
+        }
+
+        [Fact]
         public void ExecuteCancelsWithoutTools()
         {
             using var workspace = new RhinoWorkspace();

@@ -104,8 +104,8 @@ namespace PegBoard
         }
 
         /// <summary>
-        /// Classification of one module named by one import statement. ModuleName is always the
-        /// top-level name, not the full dotted path.
+        /// Classification of one module named by one import statement. ModuleName is the
+        /// top-level name, not the full dotted path, except for a relative import (".helpers").
         /// </summary>
         public class ImportInfo
         {
@@ -149,7 +149,8 @@ namespace PegBoard
                 var lines = scriptContent.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
                 // Regex patterns for different import types
-                var importPattern = new Regex(@"^\s*import\s+(.+)$", RegexOptions.Multiline);
+                // The names stop at a "#", so a trailing comment is not read as part of them.
+                var importPattern = new Regex(@"^\s*import\s+([^#]+)", RegexOptions.Multiline);
                 // The module is the first run of non-whitespace after "from". A line starting with
                 // "from" never matches the plain import pattern, which needs "import" at the
                 // start, so no line is counted twice.
@@ -202,7 +203,8 @@ namespace PegBoard
                     if (fromImportMatch.Success)
                     {
                         var moduleName = fromImportMatch.Groups[1].Value.Trim();
-                        var rootModule = moduleName.Split('.')[0];
+                        // A relative import has no top-level name, so its whole path is kept.
+                        var rootModule = moduleName.StartsWith(".") ? moduleName : moduleName.Split('.')[0];
 
                         var importInfo = CreateImportInfo(rootModule, line, lineNumber);
                         analysis.Imports.Add(importInfo);

@@ -412,7 +412,7 @@ namespace PegBoard
                 }
                 
                 // Add Program Files IronPython installation
-                string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
                 string ironPython27Lib = Path.Combine(programFilesX86, "IronPython 2.7", "Lib");
                 if (Directory.Exists(ironPython27Lib))
                 {

@@ -35,6 +35,7 @@ namespace PegBoard.Revit.Tests
             Assert.Equal("Unknown modules (may not be available): foo, Numpy", unknown.ValidationMessage);
 
             Assert.True(Analyze("import os, sys\n# import numpy\n").IsValid);
+            Assert.True(Analyze("import os, sys  # paths\n").IsValid);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace PegBoard
         /// Identifies the pane to Revit. Registration and any later lookup of the pane must use
         /// this same id.
         /// </summary>
-        public static DockablePaneId PanePaneId = new DockablePaneId(new Guid("D7F8E9A0-1B2C-4D5E-6F7A-8B9C0D1E2F3A"));
+        public static DockablePaneId PaneId = new DockablePaneId(new Guid("D7F8E9A0-1B2C-4D5E-6F7A-8B9C0D1E2F3A"));
 
         public Result OnStartup(UIControlledApplication app)
         {
@@ -82,7 +82,7 @@ namespace PegBoard
             {
                 // Revit accepts dockable pane registration only during startup, so this cannot be
                 // deferred to later events.
-                var paneId = PanePaneId;
+                var paneId = PaneId;
                 var state = new DockablePaneState
                 {
                     DockPosition = DockPosition.Right

@@ -11,9 +11,9 @@ namespace PegBoard.Revit.Tests
         public void ShowsHiddenPaneAndHidesShownOne()
         {
             var controlled = new UIControlledApplication();
-            controlled.RegisterDockablePane(PegBoardApplication.PanePaneId, "PegBoard", new PegBoardPaneProvider());
+            controlled.RegisterDockablePane(PegBoardApplication.PaneId, "PegBoard", new PegBoardPaneProvider());
             var commandData = new ExternalCommandData(new UIApplication(controlled));
-            var pane = commandData.Application.GetDockablePane(PegBoardApplication.PanePaneId);
+            var pane = commandData.Application.GetDockablePane(PegBoardApplication.PaneId);
             var message = "";
 
             Assert.Equal(Result.Succeeded, new ShowPanelCommand().Execute(commandData, ref message, new ElementSet()));

@@ -53,7 +53,7 @@ namespace PegBoard
                 showPanelData.ToolTip = "PegBoard Tools";
                 showPanelData.LongDescription = "Show/Hide the PegBoard tools panel";
 
-                var showPanelButton = pegboardPanel.AddItem(showPanelData) as PushButton;
+                pegboardPanel.AddItem(showPanelData);
 
                 // Register dockable pane
                 RegisterDockablePane(app);
@@ -82,14 +82,8 @@ namespace PegBoard
             {
                 // Revit accepts dockable pane registration only during startup, so this cannot be
                 // deferred to later events.
-                var paneId = PaneId;
-                var state = new DockablePaneState
-                {
-                    DockPosition = DockPosition.Right
-                };
-
                 var provider = new PegBoardPaneProvider();
-                app.RegisterDockablePane(paneId, "PegBoard", provider);
+                app.RegisterDockablePane(PaneId, "PegBoard", provider);
             }
             catch (Exception ex)
             {

@@ -13,7 +13,7 @@ namespace PegBoard
         public void SetupDockablePane(DockablePaneProviderData data)
         {
             // Create the panel
-            data.FrameworkElement = new global::PegBoard.UI.PegBoardPanel();
+            data.FrameworkElement = new UI.PegBoardPanel();
 
             // Configure the pane
             data.InitialState = new DockablePaneState

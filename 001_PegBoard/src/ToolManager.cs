@@ -372,8 +372,8 @@ namespace PegBoard
                 // Continue execution even if metadata update fails
             }
             
-            var doc = (Document)null;
-            var uiDoc = (UIDocument)null;
+            Document doc = null;
+            UIDocument uiDoc = null;
             
             // With no open document, doc and uidoc stay null and the tool runs outside any
             // transaction.

@@ -44,11 +44,11 @@ namespace PegBoard
         /// </summary>
         private static string GetPegBoardDataPath()
         {
-            string appData = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             // Built from the user profile rather than the roaming app-data folder. The backend
             // helper in the script preamble builds the same Windows path by hand, so changing one
             // means changing the other.
-            return Path.Combine(appData, "AppData", "Roaming", "com.pegboard");
+            return Path.Combine(userProfile, "AppData", "Roaming", "com.pegboard");
         }
 
         /// <summary>

@@ -29,8 +29,8 @@ namespace PegBoard
         /// </summary>
         private static string GetPegBoardDataPath()
         {
-            string appData = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            return Path.Combine(appData, "AppData", "Roaming", "com.pegboard");
+            string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            return Path.Combine(userProfile, "AppData", "Roaming", "com.pegboard");
         }
 
         private static string GetStorePath()

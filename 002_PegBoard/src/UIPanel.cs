@@ -289,34 +289,34 @@ namespace PegBoard
             // block.
             promptLayout.Add(new Panel(), yscale: true);
 
-            var promptLayout1 = new DynamicLayout
+            var contentLayout = new DynamicLayout
             {
                 Spacing = new Size(5, 10),
                 Padding = new Padding(10)
             };
 
             // Icon/emoji
-            promptLayout1.AddCentered(new Label
+            contentLayout.AddCentered(new Label
             {
                 Text = "ℹ️",
                 Font = SystemFonts.Default(RunButtonHeight)
             });
 
             // Main message
-            promptLayout1.AddCentered(new Label
+            contentLayout.AddCentered(new Label
             {
                 Text = "Standalone Mode",
                 Font = SystemFonts.Bold(12)
             });
 
             // Instructions
-            promptLayout1.AddCentered(new Label
+            contentLayout.AddCentered(new Label
             {
                 Text = "Save your tool scripts to the tools folder",
                 Font = SystemFonts.Default(10)
             });
 
-            promptLayout1.AddSpace(); // Fill space
+            contentLayout.AddSpace(); // Fill space
 
             var buttonLayout = new DynamicLayout();
             buttonLayout.BeginHorizontal();
@@ -359,8 +359,8 @@ namespace PegBoard
             buttonLayout.AddSpace(); // Center alignment
 
             buttonLayout.EndHorizontal();
-            promptLayout1.Add(buttonLayout);
-            promptLayout.Add(promptLayout1);
+            contentLayout.Add(buttonLayout);
+            promptLayout.Add(contentLayout);
 
             promptLayout.Add(new Panel(), yscale: true);
 

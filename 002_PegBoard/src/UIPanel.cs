@@ -299,7 +299,7 @@ namespace PegBoard
             contentLayout.AddCentered(new Label
             {
                 Text = "ℹ️",
-                Font = SystemFonts.Default(RunButtonHeight)
+                Font = SystemFonts.Default(24)
             });
 
             // Main message

@@ -132,7 +132,6 @@ namespace PegBoard
             var getOption = new GetOption();
             getOption.SetCommandPrompt("Select a tool to execute");
 
-            var optionList = new System.Collections.Generic.List<string>();
             // The tools that got an option, in the options' order.
             var optionTools = new System.Collections.Generic.List<Tool>();
             foreach (var tool in tools)
@@ -140,7 +139,6 @@ namespace PegBoard
                 // Option names cannot hold spaces, so "My Tool" becomes "My_Tool". Two names that
                 // differ only by space versus underscore give the same option text.
                 string optionName = tool.Name.Replace(" ", "_"); // Avoid spaces in option names
-                optionList.Add(optionName);
                 // A name that is no valid option (a hyphen, bracket or leading digit) is not added
                 // and gives 0, so its tool is not offered.
                 if (getOption.AddOption(optionName) > 0)
